@@ -37,8 +37,8 @@ namespace DeviceManager
                 deviceModels.Clear();
                 // DataDirectory throws when the application is not running as a ClickOnce
                 // deployment; the catch below then leaves the list empty.
-                string pathToExe = ApplicationDeployment.CurrentDeployment.DataDirectory;
-                string pathToRoot = Path.Combine(pathToExe, DeviceManager.PathToDrivers);
+                string dataDirectory = ApplicationDeployment.CurrentDeployment.DataDirectory;
+                string pathToRoot = Path.Combine(dataDirectory, DeviceManager.PathToDrivers);
                 if (Directory.Exists(pathToRoot))
                 {
                     string[] vendorDirs = Directory.GetDirectories(pathToRoot);

@@ -76,7 +76,7 @@ namespace DeviceManager
             catch (Exception exception)
             {
                 // This is the mother of all exception handlers.
-                UnknownException ue = new UnknownException(exception);
+                new UnknownException(exception);
             }
         }
         public static List<DeviceModel> DeviceModels

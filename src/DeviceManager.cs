@@ -55,10 +55,10 @@ namespace DeviceManager
                                 foreach (Type type in types)
                                     if (type.IsSubclassOf(typeof(DeviceModel)))
                                     {
-                                        // CreateInstance takes the full type name, so the type
-                                        // needs a public parameterless constructor; the "as" cast
-                                        // gives null on failure and the loop then tries the next
-                                        // exported type.
+                                        // CreateInstance needs a public parameterless constructor
+                                        // and throws without one; it gives null when no type has
+                                        // the name built here (a nested type), and the
+                                        // loop then tries the next exported type.
                                         DeviceModel device = driver.CreateInstance(string.Format("{0}.{1}", type.Namespace, type.Name)) as DeviceModel;
                                         if (device != null)
                                         {
